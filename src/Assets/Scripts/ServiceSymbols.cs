@@ -1,0 +1,5 @@
+public static class ServiceSymbols
+{
+    public readonly static string delimiter0 = "&&&";
+    public readonly static string delimiter1 = "###";
+}

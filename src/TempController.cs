@@ -1,0 +1,17 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Events;
+
+public class TempController : MonoBehaviour {
+
+	public void StartNew() {
+		GlobalStat.ResetAll ();
+		GlobalStat.SaveSettings ();
+		Application.LoadLevel ("updatedMain");
+	}
+
+	public void Continue() {
+		Application.LoadLevel ("updatedMain");
+	}
+
+}
