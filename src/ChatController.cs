@@ -121,7 +121,7 @@ public class ChatController : MonoBehaviour{
 		}
 	}
 
-	public void AddChatMessage(string text, MessageType messageType) {
+	public void AddChatMessage(string text, MessageType messageType = MessageType.Default) {
 		GameObject message = CreateMessage (text, messageType);
 	}
 

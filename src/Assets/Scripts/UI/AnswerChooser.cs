@@ -22,6 +22,10 @@ public class AnswerChooser : UIElement {
         Dead
     }
 
+    public enum AnswerType {
+        Notification = 0
+    }
+
     public void Init() {
         cashedTransform = GetComponent<RectTransform>();
     }

@@ -352,6 +352,7 @@ public class CustomScrollRect : MonoBehaviour
                 yield return null;
             }
 			typingAnimationState = TypingAnimationState.Hidden;
+            presentingChooser = null;
         }
 
 		dragState = cashedState;

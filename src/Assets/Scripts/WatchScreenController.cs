@@ -1,0 +1,3 @@
+//Apple Watch screen, opened and closed by the menu
+public class WatchScreenController : UtilityScreenController {
+}
