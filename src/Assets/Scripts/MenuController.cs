@@ -48,7 +48,7 @@ public class MenuController : MonoBehaviour
         }
         else
         {
-            buttonTransform.gameObject.SetActive(false);
+            Destroy(buttonTransform.gameObject);
         }
 
         buttonTransform = buttonContainer.FindChild("language");

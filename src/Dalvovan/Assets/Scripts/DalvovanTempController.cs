@@ -230,9 +230,10 @@ public class DalvovanTempController : MonoBehaviour
 
 		yield return ApplySchedule ();
 
-		if (GlobalStat.GetChatString(string.Empty) == string.Empty && GlobalStat.GetChatString_OBSOLETE() == string.Empty) {
+		if (GlobalStat.GetChatString(GlobalStat.checkpointToLoad) == string.Empty && GlobalStat.GetChatString_OBSOLETE() == string.Empty) {
 			ScheduleEvent(GameConfigManager.GetFirstEvent ());
 		}
+		GlobalStat.checkpointToLoad = string.Empty;
 
 		GlobalStat.initialized = true;
 		if (GlobalStat.variables ["pulse"] > 0)
@@ -315,6 +316,8 @@ public class DalvovanTempController : MonoBehaviour
 		GlobalStat.scheduled = true;
 
 		if (scheduledEvent == null) {
+			while (chatController.GetLastEventDescription ().EndsWith (";" + (int)MessageBlock.Type.Service))
+				chatController.GetScrollRect ().RemoveLastEvent ();
 			string lastEvent = chatController.GetScrollRect ().GetLastEventDescription ();
 			if (lastEvent.StartsWith (MessageBlock.prefix)) {
 				lastEvent = lastEvent.Substring (MessageBlock.prefix.Length);

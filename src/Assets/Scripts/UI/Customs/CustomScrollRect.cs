@@ -182,7 +182,7 @@ public class CustomScrollRect : MonoBehaviour
         {
             return bottomDescriptionPool[0];
         }
-        else if (container.childCount > 0)
+        else if (container.childCount > (presentingChooser == null ? 0 : 1))
         {
             return container.GetChild(container.childCount - (presentingChooser == null ? 1 : 2)).GetComponent<UIElement>().GetDescriptionString();
         }
