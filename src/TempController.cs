@@ -5,6 +5,7 @@ using UnityEngine.Events;
 public class TempController : MonoBehaviour {
 
 	public void StartNew() {
+		GlobalStat.LoadSettings ();
 		GlobalStat.ResetAll ();
 		GlobalStat.SaveSettings ();
 		Application.LoadLevel ("updatedMain");

@@ -76,7 +76,9 @@ namespace UnityEngine
 			this.name = name;
 			this.prefab = prefab;
 			AddComponent<RectTransform>();
-			if (prefab == null) Engine.roots.Add(this);
+			if (prefab != null) return;
+			Engine.roots.Add(this);
+			Engine.Refresh(this);
 		}
 
 		public Transform transform { get { return (Transform)components[0]; } }
