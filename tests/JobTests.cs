@@ -113,6 +113,10 @@ public class JobTests
 		Play.Wait(1f);
 		Play.Click("a_around");
 		Play.Until("[Maks is out of the cave.");
+		Player.Pause(true);
+		Player.Pause(false);
+		Play.Wait(1f);
+		Assert.Contains("[Maks is out of the cave.", Play.Screen);
 	}
 
 	[Fact]
