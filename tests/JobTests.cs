@@ -270,7 +270,7 @@ public class JobTests
 		Player.Reset(Scenes.All());
 		GameObject row = new GameObject("row");
 		GameObject content = new GameObject("content");
-		content.transform.SetParent(row.transform);
+		content.transform.SetParent(row.transform, false);
 		row.AddComponent<DalvovanOptimizationController>();
 		float[] positions = { 9f, 7f, 5f, -7f, -9f };
 		bool[] shown = { false, false, true, true, false };
