@@ -53,6 +53,7 @@ public class JobTests
 	{
 		Play.Start("updatedMain");
 		Play.Until("a_up [button]");
+		Play.Wait(0.3f);
 		Play.Click("a_up");
 		Play.Wait(1f);
 		AnswerChooser chooser = Object.FindObjectOfType<AnswerChooser>();

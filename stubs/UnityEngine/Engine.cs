@@ -139,6 +139,9 @@ namespace UnityEngine
 				Finish(c);
 				return;
 			}
+			// resumed in the order of their yields, as Unity's delayed calls are
+			routines.Remove(c);
+			routines.Add(c);
 			object yielded = c.routine.Current;
 			c.frame = endOfFramePhase || !(yielded is WaitForEndOfFrame) ? frame + 1 : frame;
 			c.endOfFrame = yielded is WaitForEndOfFrame;
