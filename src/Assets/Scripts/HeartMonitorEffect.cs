@@ -2,8 +2,8 @@ using UnityEngine;
 
 public class HeartMonitorEffect : MonoBehaviour {
 
-	public float beatScale = 1.2f;
-	public float beatTime = 0.15f;
+	const float beatScale = 1.2f;
+	const float beatTime = 0.15f;
 
 	float period = 0f;
 	float lastBeat = 0f;
