@@ -48,23 +48,15 @@ public static class GameConfigManager {
 
 		gameEvent.tempTime = time;
 		List<string> links = gameEvent.links;
-		switch(gameEvent.type){
-		case DalvovanEventDescriptor.Type.Condition:
+		if(gameEvent.type == DalvovanEventDescriptor.Type.Condition){
 			links = CheckTempCondition(gameEvent) ? gameEvent.links : gameEvent.falseLinks;
-			break;
-		case DalvovanEventDescriptor.Type.Action:
-			TempVarAction(gameEvent);
+		}else{
+			if(gameEvent.type == DalvovanEventDescriptor.Type.Action)
+				TempVarAction(gameEvent);
 			gameEvent.SaveText();
 			sequence.Add(gameEvent);
-			break;
-		case DalvovanEventDescriptor.Type.Answer:
-			gameEvent.SaveText();
-			sequence.Add(gameEvent);
-			return;
-		default:
-			gameEvent.SaveText();
-			sequence.Add(gameEvent);
-			break;
+			if(gameEvent.type == DalvovanEventDescriptor.Type.Answer)
+				return;
 		}
 
 		foreach(string linkedEventId in links){
