@@ -18,7 +18,7 @@ namespace UnityEngine
 		internal static int? pendingLevel;
 		static List<Coroutine> routines = new List<Coroutine>();
 		static bool endOfFramePhase;
-		static Dictionary<string, MethodInfo> messages = new Dictionary<string, MethodInfo>();
+		static Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
 		static Dictionary<string, Type> componentTypes = new Dictionary<string, Type>();
 
 		internal static IEnumerable<GameObject> Objects(bool activeOnly)
@@ -82,14 +82,13 @@ namespace UnityEngine
 		internal static void Send(MonoBehaviour target, string message, params object[] args)
 		{
 			Type type = target.GetType();
-			string key = type.FullName + "." + message;
 			MethodInfo method;
-			if (!messages.TryGetValue(key, out method))
+			if (!messages.TryGetValue((type, message), out method))
 			{
 				for (Type t = type; method == null && t != typeof(MonoBehaviour); t = t.BaseType)
 					method = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
 						.FirstOrDefault(m => m.Name == message && m.GetParameters().Length == args.Length);
-				messages[key] = method;
+				messages[(type, message)] = method;
 			}
 			if (method == null) return;
 			try

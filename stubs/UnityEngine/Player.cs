@@ -56,8 +56,8 @@ namespace UnityEngine
 			foreach (GameObject go in Engine.Objects(true))
 			{
 				Button button = go.GetComponent<Button>();
-				Text text = go.GetComponentInChildren<Text>();
 				if (button == null || !button.enabled || !button.interactable) continue;
+				Text text = go.GetComponentInChildren<Text>();
 				if (go.name != nameOrText && (text == null || text.text != nameOrText)) continue;
 				Call(button.onClick.Invoke);
 				return true;
