@@ -261,8 +261,12 @@ public class JobTests
 		Assert.Contains("DUMMY SCHEDULING NOTIFICATION WITH ANSWERS IOS", log);
 		Assert.Contains("DUMMY SCHEDULING NOTIFICATION IOS", log);
 		Assert.Contains("DUMMY CLEARING ALL NOTIFICATIONS", log);
-		Object.FindObjectOfType<DalvovanTempController>().ScheduleNotificationAnswer("a_up");
-		Assert.Equal("a_up", GlobalStat.scheduledNotificationAnswer);
+
+		Play.Until("a_down [button]");
+		Object.FindObjectOfType<DalvovanTempController>().ScheduleNotificationAnswer("a_down");
+		Play.Until("The water is cold");
+		Assert.Equal("chooser_1;:a_up:a_down;a_down", Object.FindObjectOfType<AnswerChooser>().GetDescriptionString());
+		Assert.Equal(string.Empty, GlobalStat.scheduledNotificationAnswer);
 	}
 
 	[Fact]

@@ -135,6 +135,12 @@ public class DalvovanTempController : MonoBehaviour
 			scheduledConsequences = null;
 			MakeConsequences(savedConsequences);
 		}
+
+		if (GlobalStat.scheduledNotificationAnswer != string.Empty && chatController.GetScrollRect ().addingElement == null
+			&& chatController.GetLastEventDescription ().StartsWith (AnswerChooser.prefix + (int)AnswerChooser.AnswerType.Notification + ";")) {
+			EventManager.SendChooserEvent (GlobalStat.scheduledNotificationAnswer);
+			GlobalStat.scheduledNotificationAnswer = string.Empty;
+		}
 	}
 
 	private IEnumerator PauseFlowRoutine(Coroutine process){
