@@ -178,12 +178,11 @@ public class JobTests
 	public void TheMenuTogglesFastModeRestartsAndFollowsSettings()
 	{
 		Play.Start("updatedMain");
-		PlayerPrefs.SetInt("hs_qe_soundEnabled", 0);
 		Play.Wait(0.5f);
 		Play.OpenMenu();
 		Assert.Contains("icon <fastModeOff>", Play.Screen);
 		Assert.Contains("icon <musicOn>", Play.Screen);
-		Assert.Contains("icon <soundOff>", Play.Screen);
+		Assert.Contains("icon <soundOn>", Play.Screen);
 		Assert.DoesNotContain("watch", Play.Screen);
 		Play.Click("fastMode");
 		Assert.True(GlobalStat.fastMode);
@@ -193,12 +192,22 @@ public class JobTests
 		Assert.Contains("OpenURL https://play.google.com/store/apps/details?id=com.example.storygame", opened);
 		Assert.Contains("OpenURL https://play.google.com/store/apps/dev?id=", opened);
 
+		Play.Click("music");
+		Play.Click("sound");
+		Assert.Contains("icon <musicOff>", Play.Screen);
+		Assert.Contains("\"Music on\"", Play.Screen);
+		Assert.Contains("icon <soundOff>", Play.Screen);
+		GlobalStat.musicEnabled = GlobalStat.soundEnabled = true;
+		GlobalStat.LoadSettings();
+		Assert.False(GlobalStat.musicEnabled || GlobalStat.soundEnabled);
+
 		Play.Until("Which one?");
 		Play.Click("restart");
 		Play.Wait(0.5f);
 		Assert.DoesNotContain("Which one?", Play.Screen);
 		Assert.Equal(string.Empty, GlobalStat.GetChatString());
 		Play.OpenMenu();
+		Assert.Contains("icon <soundOff>", Play.Screen);
 		Play.OpenMenu();
 		Assert.DoesNotContain("restart", Play.Screen);
 	}

@@ -76,6 +76,12 @@ public class MenuController : MonoBehaviour
         buttonTransform = buttonContainer.FindChild("fastMode");
         buttonTransform.GetComponent<Button>().onClick.AddListener(delegate {GlobalStat.fastMode = !GlobalStat.fastMode; UpdateMenu();});
 
+        buttonTransform = buttonContainer.FindChild("music");
+        buttonTransform.GetComponent<Button>().onClick.AddListener(delegate {GlobalStat.musicEnabled = !GlobalStat.musicEnabled; GlobalStat.SaveSettings(); UpdateMenu();});
+
+        buttonTransform = buttonContainer.FindChild("sound");
+        buttonTransform.GetComponent<Button>().onClick.AddListener(delegate {GlobalStat.soundEnabled = !GlobalStat.soundEnabled; GlobalStat.SaveSettings(); UpdateMenu();});
+
         buttonTransform = buttonContainer.FindChild("restart");
         buttonTransform.GetComponent<Button>().onClick.AddListener(delegate {DalvovanTempController.Restart();});
 
