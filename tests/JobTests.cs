@@ -39,10 +39,15 @@ public class JobTests
 	public void MessagesArriveAfterTheirDelaysWithTypingBusyMessagesAndVariables()
 	{
 		Play.Start("updatedMain");
-		Play.Wait(1.5f);
+		Assert.DoesNotContain("ERROR", Play.Output(() => Play.Wait(1.5f), true));
 		Assert.Contains("[Maks is busy]", Play.Screen);
 		Assert.DoesNotContain("typingAnimation", Play.Screen);
 		Play.Until("typingAnimation");
+		Play.Wait(0.5f);
+		RectTransform chat = Object.FindObjectOfType<CustomScrollRect>().transform.FindChild("scrollRect") as RectTransform;
+		Vector2 shown = chat.anchoredPosition;
+		Player.Drag(300f);
+		Assert.Equal(shown, chat.anchoredPosition);
 		Assert.DoesNotContain("Hello?", Play.Screen);
 		Play.Until("Hello?");
 		Play.Until("My watch says my pulse is 90.");
@@ -254,6 +259,26 @@ public class JobTests
 		Player.Quit();
 		Assert.False(PlayerPrefs.HasKey("hs_qe_chat"));
 		Assert.StartsWith("message_m_hello;0\nmessage_busy;3\nchooser_1;:a_up:a_down;a_up\nmessage_m_climb;0\n", GlobalStat.GetChatString());
+	}
+
+	[Fact]
+	public void TheLastChooserPooledBelowTheViewIsKeptAndAnswered()
+	{
+		Play.Start("updatedMain");
+		PlayerPrefs.SetString("hs_qe_actChat", string.Concat(Enumerable.Repeat("message_m_climb;0\n", 40)) + "message_m_tunnels;0\nchooser_0;:a_up:a_down;\n");
+		Play.Wait(1f);
+		for (int i = 0; i < 20 && Play.Screen.Contains("a_up [button]"); i++) Player.Drag(-100f);
+		Player.Pause(true);
+		Player.Pause(false);
+		Play.Until("a_up [button]");
+
+		for (int i = 0; i < 20 && Play.Screen.Contains("a_up [button]"); i++) Player.Drag(-100f);
+		Play.Wait(2f);
+		Object.FindObjectOfType<DalvovanTempController>().ScheduleNotificationAnswer("a_down");
+		Play.Until("The water is cold");
+		Player.Quit();
+		Assert.Contains("chooser_1;:a_up:a_down;a_down\n", GlobalStat.GetChatString());
+		Assert.DoesNotContain("chooser_0", GlobalStat.GetChatString());
 	}
 
 	[Fact]

@@ -145,11 +145,11 @@ public class CustomScrollRect : MonoBehaviour
     {
 		if (bottomDescriptionPool.Count > 0)
         {
-            string lastEvent = bottomDescriptionPool[bottomDescriptionPool.Count - 1];
+            string lastEvent = bottomDescriptionPool[0];
             if (lastEvent.StartsWith(AnswerChooser.prefix))
             {
-				bottomDescriptionPool.RemoveAt(bottomDescriptionPool.Count - 1);
-                bottomDescriptionPool.Add(AnswerChooser.KillChooser(lastEvent, chosenId));
+				bottomDescriptionPool.RemoveAt(0);
+                bottomDescriptionPool.Insert(0, AnswerChooser.KillChooser(lastEvent, chosenId));
 			}
         }
         else if (container.childCount > 0)
@@ -201,7 +201,7 @@ public class CustomScrollRect : MonoBehaviour
             description = bottomDescriptionPool[index];
             index += 1;
         }
-        if (description != string.Empty)
+        if (description.Contains(MessageBlock.prefix))
         {
             return description;
         }
@@ -220,7 +220,7 @@ public class CustomScrollRect : MonoBehaviour
         {
             bottomDescriptionPool.RemoveAt(0);
         }
-        else if (container.childCount > 0)
+        else if (container.childCount > (presentingChooser == null ? 0 : 1))
         {
             container.GetChild(container.childCount - (presentingChooser == null ? 1 : 2)).SetParent(null, false);
         }
@@ -302,7 +302,7 @@ public class CustomScrollRect : MonoBehaviour
                 }
                 yield return new WaitForSeconds(LocalizationManager.GetString(info[0]).Length * 0.01f);
             }
-            else
+            else if (typingAnimationState == TypingAnimationState.Shown)
             {
                 yield return StartCoroutine(HideTypingAnimationRoutine());
             }
@@ -440,7 +440,7 @@ public class CustomScrollRect : MonoBehaviour
         }
         else
         {
-            float childPosition = GetCurrentHeight() - elementTransform.sizeDelta.y;
+            float childPosition = GetCurrentHeight() - elementTransform.sizeDelta.y - indent;
             if (container.childCount > 0)
             {
                 childPosition += indent;
@@ -512,6 +512,11 @@ public class CustomScrollRect : MonoBehaviour
 
     void StopDrag()
     {
+        if (dragState == DragState.AddingElement)
+        {
+            cashedState = DragState.Default;
+            return;
+        }
         dragState = DragState.Inertia;
         inertia = -1000 * (InputManager.instance.screenPosition - bufferPosition).y / 10.0f;
     }
