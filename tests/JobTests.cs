@@ -177,6 +177,7 @@ public class JobTests
 		Assert.Equal(SystemLanguage.German, GlobalStat.language);
 		Play.OpenMenu();
 		Assert.Contains("\"Sprache\"", Play.Screen);
+		Object.FindObjectOfType<MenuController>().UpdateLocalization();
 	}
 
 	[Fact]
@@ -215,6 +216,14 @@ public class JobTests
 		Assert.Contains("icon <soundOff>", Play.Screen);
 		Play.OpenMenu();
 		Assert.DoesNotContain("restart", Play.Screen);
+
+		Play.Click("dalvovanButton");
+		Play.Wait(0.75f);
+		Player.Click("dalvovanButton");
+		Play.Wait(1.5f);
+		Play.OpenMenu();
+		Play.OpenMenu();
+		Assert.Equal(new Vector2(0f, 458f), Object.FindObjectOfType<MenuController>().transform.FindChild("buttons/language").GetComponent<RectTransform>().anchoredPosition);
 	}
 
 	[Fact]

@@ -93,7 +93,8 @@ public class MenuController : MonoBehaviour
         string[] buttonNames = { "watch", "language", "like", "moreGames", "restart","checkpoint" };
         foreach(string buttonName in buttonNames)
         {
-            Text text = buttonContainer.FindChild(buttonName + "/text").GetComponent<Text>();
+            Transform textTransform = buttonContainer.FindChild(buttonName + "/text");
+            Text text = textTransform != null ? textTransform.GetComponent<Text>() : null;
             if(text == null) continue;
             text.text = LocalizationManager.GetButtonText(buttonName);
         }
@@ -131,7 +132,7 @@ public class MenuController : MonoBehaviour
         {
             cashedAnimator.SetTrigger("toggle");
             yield return new WaitForSeconds(0.7f);
-            StartCoroutine(ToggleButtonsRoutine(false));
+            yield return StartCoroutine(ToggleButtonsRoutine(false));
         }
         else
         {
