@@ -76,12 +76,14 @@ public class RuleTests
 	{
 		LoadStory(SystemLanguage.English);
 		GlobalStat.LoadProgress(string.Empty);
+		GlobalStat.SetTempText("m_tired", string.Empty);
 		Assert.True(GlobalStat.SaveCheckpoint("cp_ledge"));
 		Assert.False(GlobalStat.SaveCheckpoint("cp_ledge"));
 		GlobalStat.SaveProgress();
 		GlobalStat.variables["pulse"] = 160f;
 		GlobalStat.LoadProgress("cp_ledge");
 		Assert.Equal(90f, GlobalStat.variables["pulse"]);
+		Assert.Equal(string.Empty, GlobalStat.GetTempText("m_tired"));
 		Assert.Equal(new[] { "cp_ledge" }, GlobalStat.checkpoints);
 		Assert.Equal("cp_ledge", GlobalStat.lastCheckpoint);
 	}

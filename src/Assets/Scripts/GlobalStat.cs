@@ -337,7 +337,7 @@ public static class GlobalStat {
 		string tempTextFromSave = PlayerPrefs.GetString(checkpointId + GetSaveString(SaveIds.tempText),string.Empty).Trim();
 		string[] varpairs = tempTextFromSave.Split(new string[]{"\n"}, StringSplitOptions.RemoveEmptyEntries);
 		foreach(string varpair in varpairs){
-			String[] varandvalue = varpair.Trim().Split(new string[]{ServiceSymbols.delimiter0},StringSplitOptions.RemoveEmptyEntries);
+			String[] varandvalue = varpair.Trim().Split(new string[]{ServiceSymbols.delimiter0},StringSplitOptions.None);
 			tempText[varandvalue[0]] = varandvalue[1];
 		} 
 	}
@@ -364,14 +364,14 @@ public static class GlobalStat {
 	}
 
 	public static void AddFastModeNode(string id){
-		if(fastModeString.ToString().IndexOf(id+"@") == -1){
+		if(("@" + fastModeString.ToString()).IndexOf("@"+id+"@") == -1){
 			fastModeString.Append(id).Append("@");
 		}
 	}
 
 	public static bool FastModeNodeExist(string id){
-		string allIds = fastModeString.ToString();
-		return !(allIds.IndexOf(id + "@",StringComparison.OrdinalIgnoreCase) == -1);
+		string allIds = "@" + fastModeString.ToString();
+		return !(allIds.IndexOf("@" + id + "@",StringComparison.OrdinalIgnoreCase) == -1);
 	}
 
 	public static float time{
