@@ -457,7 +457,7 @@ public class GameController : MonoBehaviour
 
 					texts.Add(ev.tempText);
 					delays.Add((int)(ev.tempTime + deltaIterator));
-					deltaTime = ev.startTime;
+					deltaTime = ev.tempTime;
 				}
 				else if(ev.type == DalvovanEventDescriptor.Type.Answer)
 				{
@@ -468,7 +468,7 @@ public class GameController : MonoBehaviour
 
 			if (Application.platform == RuntimePlatform.IPhonePlayer)//уведомлялка для ios
 			{
-				if(answers.Count > 0)
+				if(answers.Count > 0 && texts.Count > 0)
 				{
                     string _n1Id = answers[0].id;
                     string _n1Title = answers[0].tempText;
@@ -479,7 +479,7 @@ public class GameController : MonoBehaviour
 				}
 
                 for (int i = 0; i < texts.Count; i++) {
-                    if (i == firstNonAnswerNodeIterator) {
+                    if (i == firstNonAnswerNodeIterator && answers.Count > 0) {
                         continue;
                     }
 
@@ -837,7 +837,7 @@ public class GameController : MonoBehaviour
 
         //для iOS последнее сообщение планируется отдельно, вместе с вариантами ответов
         bool adb = Application.platform == RuntimePlatform.IPhonePlayer;
-        int end = adb ? chatMessages.Count - 1 : chatMessages.Count;
+        int end = adb && firstNonAnswerNode.Count > 0 ? chatMessages.Count - 1 : chatMessages.Count;
 
 		//ТЕХНИЧЕСКАЯ ЧАСТЬ ДЛЯ НОТИФИКАТОРА////////////////////////////////////////////////////////////////////////////////
 		for (int i = 0; i < end; i++) {
@@ -858,7 +858,7 @@ public class GameController : MonoBehaviour
             iterator++;
 		}
 
-        if (adb) {
+        if (adb && firstNonAnswerNode.Count > 0 && chatMessages.Count > 0) {
             string n1Id = firstNonAnswerNode[0].id;
             string n1Title = firstNonAnswerNode[0].tempText;
             string n2Id = firstNonAnswerNode.Count > 1 ? firstNonAnswerNode[1].id : string.Empty;

@@ -376,13 +376,13 @@ public class DalvovanTempController : MonoBehaviour
 
 					messages.Add (sched.tempText);
 					times.Add ((int)(sched.tempTime + delta));
-					lastTime = sched.startTime;
+					lastTime = sched.tempTime;
 				} else if (sched.type == DalvovanEventDescriptor.Type.Answer) {
 					answers.Add (sched);
 				}
 			}
 
-			if(Application.platform == RuntimePlatform.IPhonePlayer && answers.Count > 0){
+			if(Application.platform == RuntimePlatform.IPhonePlayer && answers.Count > 0 && messages.Count > 0){
 				string answer0Id = answers[0].id;
 				string answer0Text = answers[0].tempText;
 				string answer1Id = answers.Count > 1 ? answers[1].id : string.Empty;
@@ -391,7 +391,7 @@ public class DalvovanTempController : MonoBehaviour
 			}
 
 			for (int i = 0; i < messages.Count; i++) {
-				if((Application.platform == RuntimePlatform.IPhonePlayer) && (i == firstMessageNum)){
+				if((Application.platform == RuntimePlatform.IPhonePlayer) && (i == firstMessageNum) && answers.Count > 0){
 					continue;
 				}
 				if (Application.platform == RuntimePlatform.IPhonePlayer)
