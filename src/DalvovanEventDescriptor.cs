@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Xml;
 using System;
 using System.Text;
+using System.Globalization;
 
 public class DalvovanEventDescriptor
 {
@@ -42,7 +43,7 @@ public class DalvovanEventDescriptor
 		case "0":
 			type = Type.Message;
 			_text = LocalizationManager.GetString (node.Attributes.GetNamedItem ("id").Value);
-			if (!float.TryParse (node.Attributes.GetNamedItem ("delay").Value, out delay)) {
+			if (!float.TryParse (node.Attributes.GetNamedItem ("delay").Value, NumberStyles.Float, CultureInfo.InvariantCulture, out delay)) {
 				delay = 0f;
 			}
 			break;
@@ -52,7 +53,7 @@ public class DalvovanEventDescriptor
 			break;
 		case "2":
 			type = Type.Action;
-			if (!float.TryParse (node.Attributes.GetNamedItem ("delay").Value, out delay)) {
+			if (!float.TryParse (node.Attributes.GetNamedItem ("delay").Value, NumberStyles.Float, CultureInfo.InvariantCulture, out delay)) {
 				delay = 0f;
 			}
 			foreach (XmlNode child in  node.ChildNodes) {

@@ -51,6 +51,7 @@ public class InputManager : MonoBehaviour
 			case TouchPhase.Began:
 				StartInput(touch.position);
 				break;
+			case TouchPhase.Stationary:
 			case TouchPhase.Moved:
 				UpdateInput(touch.position);
 				break;
