@@ -148,8 +148,7 @@ public class CustomScrollRect : MonoBehaviour
             string lastEvent = bottomDescriptionPool[0];
             if (lastEvent.StartsWith(AnswerChooser.prefix))
             {
-				bottomDescriptionPool.RemoveAt(0);
-                bottomDescriptionPool.Insert(0, AnswerChooser.KillChooser(lastEvent, chosenId));
+                bottomDescriptionPool[0] = AnswerChooser.KillChooser(lastEvent, chosenId);
 			}
         }
         else if (container.childCount > 0)
