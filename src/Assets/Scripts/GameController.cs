@@ -837,7 +837,8 @@ public class GameController : MonoBehaviour
 
         //для iOS последнее сообщение планируется отдельно, вместе с вариантами ответов
         bool adb = Application.platform == RuntimePlatform.IPhonePlayer;
-        int end = adb && firstNonAnswerNode.Count > 0 ? chatMessages.Count - 1 : chatMessages.Count;
+        bool lastWithAnswers = adb && firstNonAnswerNode.Count > 0 && chatMessages.Count > 0;
+        int end = lastWithAnswers ? chatMessages.Count - 1 : chatMessages.Count;
 
 		//ТЕХНИЧЕСКАЯ ЧАСТЬ ДЛЯ НОТИФИКАТОРА////////////////////////////////////////////////////////////////////////////////
 		for (int i = 0; i < end; i++) {
@@ -858,7 +859,7 @@ public class GameController : MonoBehaviour
             iterator++;
 		}
 
-        if (adb && firstNonAnswerNode.Count > 0 && chatMessages.Count > 0) {
+        if (lastWithAnswers) {
             string n1Id = firstNonAnswerNode[0].id;
             string n1Title = firstNonAnswerNode[0].tempText;
             string n2Id = firstNonAnswerNode.Count > 1 ? firstNonAnswerNode[1].id : string.Empty;
