@@ -224,6 +224,17 @@ public class JobTests
 		Play.OpenMenu();
 		Play.OpenMenu();
 		Assert.Equal(new Vector2(0f, 458f), Object.FindObjectOfType<MenuController>().transform.FindChild("buttons/language").GetComponent<RectTransform>().anchoredPosition);
+
+		Play.OpenMenu();
+		Play.Click("dalvovanButton");
+		Play.Wait(0.85f);
+		Play.Click("checkpoint");
+		Play.Wait(1f);
+		Assert.Contains("checkpointList", Play.Screen);
+		Assert.DoesNotContain("restart", Play.Screen);
+		Play.OpenMenu();
+		Assert.Contains("restart", Play.Screen);
+		Assert.Equal(new Vector2(0f, 458f), Object.FindObjectOfType<MenuController>().transform.FindChild("buttons/language").GetComponent<RectTransform>().anchoredPosition);
 	}
 
 	[Fact]

@@ -126,6 +126,10 @@ public class MenuController : MonoBehaviour
 
     private IEnumerator ToggleMenuRoutine()
     {
+        while(!mainButton.interactable)
+        {
+            yield return null;
+        }
         mainButton.interactable = false;
 
         if(closed)
