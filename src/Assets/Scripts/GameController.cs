@@ -470,12 +470,12 @@ public class GameController : MonoBehaviour
 			{
 				if(answers.Count > 0 && texts.Count > 0)
 				{
-                    string _n1Id = answers[0].id;
-                    string _n1Title = answers[0].tempText;
-                    string _n2Id = answers.Count > 1 ? answers[1].id : string.Empty;
-                    string _n2Title = answers.Count > 1 ? answers[1].tempText : string.Empty;
+                    string answer0Id = answers[0].id;
+                    string answer0Text = answers[0].tempText;
+                    string answer1Id = answers.Count > 1 ? answers[1].id : string.Empty;
+                    string answer1Text = answers.Count > 1 ? answers[1].tempText : string.Empty;
 
-                    IOSDalvovanNotificationSender.instance.ScheduleLocalNotification(texts[firstNonAnswerNodeIterator], delays[firstNonAnswerNodeIterator], _n1Id, _n1Title, _n2Id, _n2Title);
+                    IOSDalvovanNotificationSender.instance.ScheduleLocalNotification(texts[firstNonAnswerNodeIterator], delays[firstNonAnswerNodeIterator], answer0Id, answer0Text, answer1Id, answer1Text);
 				}
 
                 for (int i = 0; i < texts.Count; i++) {
@@ -813,7 +813,7 @@ public class GameController : MonoBehaviour
 			return;
 		}
 
-		List<DalvovanEventDescriptor> firstNonAnswerNode = new List<DalvovanEventDescriptor>();
+		List<DalvovanEventDescriptor> answers = new List<DalvovanEventDescriptor>();
 		List<DalvovanEventDescriptor> chatMessages = new List<DalvovanEventDescriptor>();
 
 		//вытягиваем только messages или сразу несколько вариантов ответов
@@ -827,7 +827,7 @@ public class GameController : MonoBehaviour
 
             if (bundle.Length > 1) {
                 foreach (string answer in bundle) {
-                    firstNonAnswerNode.Add(GameConfigManager.GetEvent(answer));
+                    answers.Add(GameConfigManager.GetEvent(answer));
                 }
             }
             else {
@@ -836,8 +836,8 @@ public class GameController : MonoBehaviour
 		}
 
         //для iOS последнее сообщение планируется отдельно, вместе с вариантами ответов
-        bool adb = Application.platform == RuntimePlatform.IPhonePlayer;
-        bool lastWithAnswers = adb && firstNonAnswerNode.Count > 0 && chatMessages.Count > 0;
+        bool iPhone = Application.platform == RuntimePlatform.IPhonePlayer;
+        bool lastWithAnswers = iPhone && answers.Count > 0 && chatMessages.Count > 0;
         int end = lastWithAnswers ? chatMessages.Count - 1 : chatMessages.Count;
 
 		//ТЕХНИЧЕСКАЯ ЧАСТЬ ДЛЯ НОТИФИКАТОРА////////////////////////////////////////////////////////////////////////////////
@@ -853,21 +853,21 @@ public class GameController : MonoBehaviour
 			}
 
             Debug.Log("SHEDULING ROUTINE " + text + " " + iterator);
-            if (adb) IOSDalvovanNotificationSender.instance.ScheduleLocalNotification(text, iterator);
+            if (iPhone) IOSDalvovanNotificationSender.instance.ScheduleLocalNotification(text, iterator);
             else UM_NotificationController.Instance.ScheduleLocalNotification("Maks", text, iterator);
 
             iterator++;
 		}
 
         if (lastWithAnswers) {
-            string n1Id = firstNonAnswerNode[0].id;
-            string n1Title = firstNonAnswerNode[0].tempText;
-            string n2Id = firstNonAnswerNode.Count > 1 ? firstNonAnswerNode[1].id : string.Empty;
-            string n2Title = firstNonAnswerNode.Count > 1 ? firstNonAnswerNode[1].tempText : string.Empty;
+            string answer0Id = answers[0].id;
+            string answer0Text = answers[0].tempText;
+            string answer1Id = answers.Count > 1 ? answers[1].id : string.Empty;
+            string answer1Text = answers.Count > 1 ? answers[1].tempText : string.Empty;
 
-            Debug.Log("SCHEDULING ROUTINE " + chatMessages[chatMessages.Count - 1].text + " " + iterator + " " + firstNonAnswerNode[0].text + " " + (firstNonAnswerNode.Count > 1 ? firstNonAnswerNode[1].text : string.Empty));
+            Debug.Log("SCHEDULING ROUTINE " + chatMessages[chatMessages.Count - 1].text + " " + iterator + " " + answers[0].text + " " + (answers.Count > 1 ? answers[1].text : string.Empty));
 
-            IOSDalvovanNotificationSender.instance.ScheduleLocalNotification(chatMessages[chatMessages.Count - 1].tempText, iterator, n1Id, n1Title, n2Id, n2Title);
+            IOSDalvovanNotificationSender.instance.ScheduleLocalNotification(chatMessages[chatMessages.Count - 1].tempText, iterator, answer0Id, answer0Text, answer1Id, answer1Text);
         }
 	}
 
