@@ -67,8 +67,8 @@ public class DalvovanEventDescriptor
 						builder.Append (right).Append ("##");
 						builder.Append ("@@");
 						GlobalStat.AddVariable (left);
-						float aboba;
-						if (!float.TryParse (right, out aboba)) {
+						float number;
+						if (!float.TryParse (right, out number)) {
 							GlobalStat.AddVariable (right);
 						}
 					}
@@ -89,8 +89,8 @@ public class DalvovanEventDescriptor
 						builder.Append (varNode.Attributes.GetNamedItem ("action").Value).Append ("##");
 						builder.Append (right).Append ("##");
 						GlobalStat.AddVariable (left);
-						float aboba;
-						if (!float.TryParse (right, out aboba)) {
+						float number;
+						if (!float.TryParse (right, out number)) {
 							GlobalStat.AddVariable (right);
 						}
 						_text = builder.ToString();
