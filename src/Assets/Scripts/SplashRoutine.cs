@@ -25,7 +25,6 @@ public class SplashRoutine : MonoBehaviour
 
 	IEnumerator HideSplashRoutine ()
 	{
-		ChatController chatController = FindObjectOfType<ChatController>();
 		yield return null;
 
 		if (heartMonitorEffect != null) {
