@@ -217,13 +217,14 @@ public class JobTests
 		Play.OpenMenu();
 		Assert.DoesNotContain("restart", Play.Screen);
 
+		RectTransform language = Object.FindObjectOfType<MenuController>().transform.FindChild("buttons/language").GetComponent<RectTransform>();
 		Play.Click("dalvovanButton");
 		Play.Wait(0.75f);
 		Player.Click("dalvovanButton");
 		Play.Wait(1.5f);
 		Play.OpenMenu();
 		Play.OpenMenu();
-		Assert.Equal(new Vector2(0f, 458f), Object.FindObjectOfType<MenuController>().transform.FindChild("buttons/language").GetComponent<RectTransform>().anchoredPosition);
+		Assert.Equal(new Vector2(0f, 458f), language.anchoredPosition);
 
 		Play.OpenMenu();
 		Play.Click("dalvovanButton");
@@ -234,7 +235,7 @@ public class JobTests
 		Assert.DoesNotContain("restart", Play.Screen);
 		Play.OpenMenu();
 		Assert.Contains("restart", Play.Screen);
-		Assert.Equal(new Vector2(0f, 458f), Object.FindObjectOfType<MenuController>().transform.FindChild("buttons/language").GetComponent<RectTransform>().anchoredPosition);
+		Assert.Equal(new Vector2(0f, 458f), language.anchoredPosition);
 	}
 
 	[Fact]
